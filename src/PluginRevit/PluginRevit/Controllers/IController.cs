@@ -1,0 +1,9 @@
+namespace PluginRevit
+{
+    interface IController
+    {
+        int Insert(dynamic data, dynamic options = null);
+        int Apply(dynamic data, dynamic options = null);
+        int Replace(dynamic data, dynamic options = null);
+    }
+}

@@ -1,0 +1,6 @@
+namespace PluginRevit
+{
+    public delegate void EventCallBack(Event ev);
+
+    
+}
