@@ -5,7 +5,6 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.Attributes;
 using System.Windows.Automation.Peers;
 using Newtonsoft.Json.Linq;
-using PluginRevit.DB;
 using Newtonsoft.Json;
 using Autodesk.Revit.DB.Structure;
 using System.CodeDom;
@@ -18,7 +17,7 @@ namespace PluginRevit
         public void FillCommonParameters(Element el, dynamic data)
         {
 
-            SetProjectParameter(el, "VALRITRA_ID", data.id);
+            SetProjectParameter<int>(el, "VALRITRA_ID", data.id);
 
 
             if (data["data_bim"] != null
@@ -26,8 +25,8 @@ namespace PluginRevit
                 && data["data_bim"]["CommonVALRITRA"] != null
                 && data["data_bim"]["CommonVALRITRA"] is JObject)
             {
-                SetBuiltInParameter(el, BuiltInParameter.ALL_MODEL_DESCRIPTION, data["data_bim"]["CommonVALRITRA"]["ShortDescription"]);
-                SetBuiltInParameter(el, BuiltInParameter.ALL_MODEL_URL, data["data_bim"]["CommonVALRITRA"]["Datasheet"]);
+                SetBuiltInParameter<string>(el, BuiltInParameter.ALL_MODEL_DESCRIPTION, data["data_bim"]["CommonVALRITRA"]["ShortDescription"]);
+                SetBuiltInParameter<string>(el, BuiltInParameter.ALL_MODEL_URL, data["data_bim"]["CommonVALRITRA"]["Datasheet"]);
             }
 
             if (data["data_bim"] != null
@@ -35,8 +34,8 @@ namespace PluginRevit
                 && data["data_bim"]["Pset_ManufacturerTypeInformation"] != null
                 && data["data_bim"]["Pset_ManufacturerTypeInformation"] is JObject)
             {
-                SetBuiltInParameter(el, BuiltInParameter.ALL_MODEL_MANUFACTURER, data["data_bim"]["Pset_ManufacturerTypeInformation"]["Manufacturer"]);
-                SetBuiltInParameter(el, BuiltInParameter.ALL_MODEL_MODEL, data["data_bim"]["Pset_ManufacturerTypeInformation"]["ModelReference"]);
+                SetBuiltInParameter<string>(el, BuiltInParameter.ALL_MODEL_MANUFACTURER, data["data_bim"]["Pset_ManufacturerTypeInformation"]["Manufacturer"]);
+                SetBuiltInParameter<string>(el, BuiltInParameter.ALL_MODEL_MODEL, data["data_bim"]["Pset_ManufacturerTypeInformation"]["ModelReference"]);
             }
 
             if (data["data_bim"] != null
@@ -45,7 +44,7 @@ namespace PluginRevit
                 && data["data_bim"]["Common"] is JObject)
             {
 
-                SetBuiltInParameter(el, BuiltInParameter.FIRE_RATING, data["data_bim"]["Common"]["FireRating"]);
+                SetBuiltInParameter<string>(el, BuiltInParameter.FIRE_RATING, data["data_bim"]["Common"]["FireRating"]);
 
                 if (el is WallType)
                 {

@@ -7,5 +7,9 @@ namespace PluginRevit
 {
     partial class Compositions : Controller, IController
     {
+        public Compositions(Browser browser, ExternalCommandData commandData, EventHandler evHandler, Document sampleDoc) : base(browser, commandData, evHandler, sampleDoc)
+        {
+            materialManager = new Materials(browser, commandData, evHandler, sampleDoc);
+        }
     }
 }

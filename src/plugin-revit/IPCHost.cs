@@ -34,7 +34,7 @@ namespace PluginRevit
         {
             this.pipeId = pipeId;
 
-            namedPipe = new NamedPipeServerStream(pipeId, PipeDirection.InOut, -1, PipeTransmissionMode.Message, PipeOptions.WriteThrough, BUFFER_SIZE, BUFFER_SIZE);
+            namedPipe = new NamedPipeServerStream(pipeId, PipeDirection.InOut, -1, Environment.OSVersion.Platform == PlatformID.Unix ? PipeTransmissionMode.Byte : PipeTransmissionMode.Message, PipeOptions.WriteThrough, BUFFER_SIZE, BUFFER_SIZE);
 
             return true;
         }

@@ -9,14 +9,46 @@ using Newtonsoft.Json.Linq;
 
 namespace PluginRevit {
 	partial class Compositions : Controller, IController {
-		Materials materialManager;
-
-		static bool ExtractVariableLayerIndex(dynamic data, ref int index) {
+		static bool ExtractVariableLayerIndex(dynamic data, out int index) {
 			index = 0;
 
 			try {
 				if (!int.TryParse((string) data.revit.plugin_data.variable_layer_order, out index))
 					index = (int) data.revit.plugin_data.variable_layer_order;
+			} catch {
+				return false;
+			}
+			return true;
+		}
+
+		static bool ExtractStructuralLayerIndex(dynamic data, out int index) {
+			index = 0;
+
+			try {
+				if (!int.TryParse((string) data.revit.plugin_data.structural_layer_order, out index))
+					index = (int) data.revit.plugin_data.structural_layer_order;
+			} catch {
+				return false;
+			}
+			return true;
+		}
+
+		static bool ExtractType(dynamic data, out string type) {
+			type = null;
+
+			try {
+				type = (string) data.revit.plugin_data.type;
+			} catch {
+				return false;
+			}
+			return type != null;
+		}
+
+		static bool ExtractCoreBoundary(dynamic data, out Tuple<int, int> boundaries) {
+			boundaries = null;
+
+			try {
+				boundaries = new Tuple<int, int>((int) data.revit.plugin_data.core_boundary[0], (int) data.revit.plugin_data.core_boundary[1]);
 			} catch {
 				return false;
 			}

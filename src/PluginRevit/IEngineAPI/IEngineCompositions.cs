@@ -14,7 +14,7 @@ namespace PluginRevit
         public override int Insert(dynamic data, dynamic options = null)
         {
             string nazev = data.nazev;
-            Logger.Info(data.nazev);
+            Logger.Info(nazev);
             string type = null;
 
             if ((bool)ExtractType(data, out type) == false)
