@@ -28,15 +28,15 @@ namespace PluginRevit
             elementType = document.GetElement(new ElementId(id_return)) as ElementType;
             foreach (Element element in selectedElementSet)
             {
-                if (element is Wall)
+                if (element is Wall && elementType is WallType)
                 {
                     (element as Wall).WallType = elementType as WallType;
                 }
-                else if (element is Floor)
+                else if (element is Floor && elementType is FloorType)
                 {
                     (element as Floor).FloorType = elementType as FloorType;
                 }
-                else if (element is RoofBase)
+                else if (element is RoofBase && elementType is RoofType)
                 {
                     (element as RoofBase).RoofType = elementType as RoofType;
                 }

@@ -33,17 +33,15 @@ namespace PluginRevit
 
 			foreach (RibbonPanel r in ribbonPanels)
 			{
-				if (r.Name == "VALRITRA")
+				if (r.Name == "BIM")
 				{
 					bimPanel = r;
 					bimPanelFound = true;
-					break;
 				}
-				else if(r.Name == "SW VALRITRA")
+				else if(r.Name == "SW Valritra")
 				{
 					swValritraPanel = r;
 					swValritraPanelFound = true;
-					break;
 				}
 			}
 

@@ -171,6 +171,7 @@ namespace PluginRevit
                 int BUFFER_SIZE = 512;
                 var buffer = new byte[BUFFER_SIZE];
                 StringBuilder builder = new StringBuilder();
+                Decoder decoder = Encoding.UTF8.GetDecoder();
 
                 while (true)
                 {
@@ -181,11 +182,12 @@ namespace PluginRevit
                         buffer = content.ToArray();
                     }
 
-                    var chars = Encoding.UTF8.GetString(buffer).ToCharArray();
+                    var chars = new char[decoder.GetCharCount(buffer, 0, buffer.Length)];
+                    decoder.GetChars(buffer, 0, buffer.Length, chars, 0);
                     builder.Append(new string(chars));
 
                     // Message is greater than BUFFER_SIZE
-                    if (bytesRead >= BUFFER_SIZE)
+                    if (bytesRead >= BUFFER_SIZE && (namedPipe.ReadMode == PipeTransmissionMode.Byte || !namedPipe.IsMessageComplete))
                     {
                         if (this.childProcess != null && (this.childProcess == null || (
                             !this.childProcess.HasExited

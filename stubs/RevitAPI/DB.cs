@@ -153,7 +153,7 @@ namespace Autodesk.Revit.DB
 
     public class RoofType : HostObjAttributes { }
 
-    // An instance placed in the model; its type is kept by id, none when it is given a null type.
+    // An instance placed in the model; its type is kept by id, and a null type is refused, as Revit refuses it.
     public class HostObject : Element
     {
         internal ElementId typeId;
@@ -163,21 +163,21 @@ namespace Autodesk.Revit.DB
 
     public class Wall : HostObject
     {
-        public WallType WallType { get => Document.GetElement(typeId) as WallType; set => typeId = value?.Id; }
+        public WallType WallType { get => Document.GetElement(typeId) as WallType; set => typeId = (value ?? throw new ArgumentNullException(nameof(value))).Id; }
     }
 
     public class CeilingAndFloor : HostObject { }
 
     public class Floor : CeilingAndFloor
     {
-        public FloorType FloorType { get => Document.GetElement(typeId) as FloorType; set => typeId = value?.Id; }
+        public FloorType FloorType { get => Document.GetElement(typeId) as FloorType; set => typeId = (value ?? throw new ArgumentNullException(nameof(value))).Id; }
     }
 
     public class Ceiling : CeilingAndFloor { }
 
     public class RoofBase : HostObject
     {
-        public RoofType RoofType { get => Document.GetElement(typeId) as RoofType; set => typeId = value?.Id; }
+        public RoofType RoofType { get => Document.GetElement(typeId) as RoofType; set => typeId = (value ?? throw new ArgumentNullException(nameof(value))).Id; }
     }
 
     public class Material : Element

@@ -137,16 +137,20 @@ namespace PluginRevit.Tests
         }
 
         [Fact]
-        public void ApplyGivesTheTypeToTheSelectionAndFailsWithoutOne()
+        public void ApplyGivesTheTypeToTheSelectedElementsOfItsKindAndFailsWithoutOne()
         {
             var model = Model();
             Assert.NotEqual(1, Send("skladby", "apply", Composition()));
             Assert.Equal(model, Model());
 
             var wall = Elements(typeof(Wall)).Single().Id;
-            uiApplication.ActiveUIDocument.Selection.SetElementIds(new[] { wall });
+            var floor = Elements(typeof(Floor)).Single().Id;
+            uiApplication.ActiveUIDocument.Selection.SetElementIds(new[] { wall, floor });
+            Assert.Equal(0, Send("skladby", "apply", Composition("Window")));
+            Assert.Equal(model, Model());
+
             Assert.Equal(1, Send("skladby", "apply", Composition()));
-            Assert.Equal("Skladba", ((Wall)document.GetElement(wall)).WallType.Name);
+            Assert.Equal(("Skladba", "Generic 300"), (((Wall)document.GetElement(wall)).WallType.Name, ((Floor)document.GetElement(floor)).FloorType.Name));
         }
 
         [Fact]

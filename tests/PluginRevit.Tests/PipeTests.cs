@@ -14,7 +14,7 @@ namespace PluginRevit.Tests
             // the test is the browser program: alive, connected, sending one message and reading the answer
             var host = new ProcessHost { childProcess = Process.GetCurrentProcess() };
             host.CreatePipe("PluginRevitTestPipe");
-            var message = "purejson|" + new string('x', 1500);
+            var message = "purejson|" + new string('ř', 750); // two bytes a letter: one falls across the read buffer's end
             var client = Task.Run(() =>
             {
                 using (var pipe = new NamedPipeClientStream(".", "PluginRevitTestPipe", PipeDirection.InOut))

@@ -29,7 +29,7 @@ namespace PluginRevit
 	    {
 			if (data == null)
 			{
-				data = new Dictionary<string, T>();
+				data = new Dictionary<string, object>();
 			}
 
 			data[name] = value;
