@@ -17,7 +17,7 @@ namespace PluginRevit
             Logger.Info(nazev);
             string type = null;
 
-            if ((bool)ExtractType(data, out type) == false)
+            if (ExtractType(data, out type) == false)
                 return 0;
 
             Logger.Info($"type {type}");
@@ -92,8 +92,8 @@ namespace PluginRevit
                 return 0;
             }
             int layersAboveWrap = boundaries.Item1;
-            int layersBellowWrap = boundaries.Item2;
-            Logger.Info($"Jadro\n\tlayersAboveWrap {layersAboveWrap}\n\tlayersBellowWrap {layersBellowWrap}");
+            int layersBelowWrap = boundaries.Item2;
+            Logger.Info($"Jadro\n\tlayersAboveWrap {layersAboveWrap}\n\tlayersBelowWrap {layersBelowWrap}");
 
             int structuralIndex = -8;
             if (type == "Wall" || type == "Floor" || type == "Slab" )
@@ -192,7 +192,7 @@ namespace PluginRevit
             Logger.Info("Layers:\r\n - " + string.Join("\r\n - ", layersNames));
             Logger.Info("Functions and Thicknesses:\r\n - " + string.Join("\r\n - ", layersFunctionsAndThicknesses));
 
-            Element CS = null;
+            Element filledType = null;
             if (type == "Wall")
             {
                 EndCapCondition endCap;
@@ -208,32 +208,32 @@ namespace PluginRevit
                     return 0;
                 }
 
-                CS = FillCSforWallType(elementType as WallType, elementy, layersThicknesses, layersFunctions, endCap, opWrap, layersAboveWrap, layersBellowWrap, structuralIndex);
+                filledType = FillCSforWallType(elementType as WallType, elementy, layersThicknesses, layersFunctions, endCap, opWrap, layersAboveWrap, layersBelowWrap, structuralIndex);
             }
             else if (type == "Slab" || type == "Floor")
             {
-                CS = FillCSforFloorType(elementType as FloorType, elementy, layersThicknesses, layersFunctions, layersAboveWrap, layersBellowWrap, structuralIndex, variableIndex);
+                filledType = FillCSforFloorType(elementType as FloorType, elementy, layersThicknesses, layersFunctions, layersAboveWrap, layersBelowWrap, structuralIndex, variableIndex);
             }
             else if (type == "Ceiling")
             {
-                CS = FillCSforCeilingType(elementType as CeilingType, elementy, layersThicknesses, layersFunctions, layersAboveWrap, layersBellowWrap);
+                filledType = FillCSforCeilingType(elementType as CeilingType, elementy, layersThicknesses, layersFunctions, layersAboveWrap, layersBelowWrap);
             }
             else if (type == "Roof")
             {
-                CS = FillCSforRoofType(elementType as RoofType, elementy, layersThicknesses, layersFunctions, layersAboveWrap, layersBellowWrap, variableIndex);
+                filledType = FillCSforRoofType(elementType as RoofType, elementy, layersThicknesses, layersFunctions, layersAboveWrap, layersBelowWrap, variableIndex);
             }            
 
-            if (CS != null)
+            if (filledType != null)
             {
                 try
                 {
-                    FillCommonParameters(CS, data);
+                    FillCommonParameters(filledType, data);
                 }
                 catch(Exception ex)
                 {
                     Logger.Error($"Exception from FillCommonParameters {ex.Message}.");
                 }
-                return CS.Id.IntegerValue;
+                return filledType.Id.IntegerValue;
             }
             else
             {

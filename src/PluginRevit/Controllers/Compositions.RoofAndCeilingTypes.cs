@@ -128,13 +128,13 @@ namespace PluginRevit {
 
 			int i = 0;
 			foreach (dynamic data in materials) {
-				dynamic newManagedObject = new JObject();
-				newManagedObject.action = "getexisting";
+				dynamic options = new JObject();
+				options.action = "getexisting";
 
 				CompoundStructureLayer layer = new CompoundStructureLayer(
 					Utils.ConvertMmToFeet(thicknesses[i]),
 					materialFunctions[i++],
-					new ElementId(materialManager.Insert(data, newManagedObject))
+					new ElementId(materialManager.Insert(data, options))
 				);
 
 				layers.Add(layer);
@@ -177,13 +177,13 @@ namespace PluginRevit {
 
 			int i = 0;
 			foreach (dynamic data in materials) {
-				dynamic newManagedObject = new JObject();
-				newManagedObject.action = "getexisting";
+				dynamic options = new JObject();
+				options.action = "getexisting";
 
 				CompoundStructureLayer layer = new CompoundStructureLayer(
 					Utils.ConvertMmToFeet(thicknesses[i]),
 					materialFunctions[i++],
-					new ElementId(materialManager.Insert(data, newManagedObject))
+					new ElementId(materialManager.Insert(data, options))
 				);
 
 				layers.Add(layer);

@@ -22,22 +22,22 @@ namespace PluginRevit
 
             CompoundStructure stack = element.GetCompoundStructure();
             List<CompoundStructureLayer> newLayers = new List<CompoundStructureLayer>();
-            int index_ = 0;
+            int i = 0;
 
-            foreach (dynamic message in materials)
+            foreach (dynamic material in materials)
             {
-                JObject jsonOut = new JObject();
-                jsonOut["action"] = "getexisting";
+                JObject options = new JObject();
+                options["action"] = "getexisting";
 
-                int id_ = materialManager.Insert(message, jsonOut);
-
-
+                int materialId = materialManager.Insert(material, options);
 
 
-                ElementId id = new ElementId(id_);
-                CompoundStructureLayer layer_ = new CompoundStructureLayer(Utils.ConvertMmToFeet(thicknesses[index_]), materialFunctions[index_], id);
-                index_ += 1;
-                newLayers.Add(layer_);
+
+
+                ElementId id = new ElementId(materialId);
+                CompoundStructureLayer layer = new CompoundStructureLayer(Utils.ConvertMmToFeet(thicknesses[i]), materialFunctions[i], id);
+                i += 1;
+                newLayers.Add(layer);
             }
 
             stack.SetLayers(newLayers);
@@ -61,17 +61,17 @@ namespace PluginRevit
             stack.SetNumberOfShellLayers(ShellLayerType.Interior, layersBelowWrap);
             stack.SetParticipatesInWrapping(0, true);
 
-            IDictionary<int, CompoundStructureError> a_out = null;
-            IDictionary<int, int> b_out = null;
+            IDictionary<int, CompoundStructureError> errors = null;
+            IDictionary<int, int> layerIds = null;
 
 
-            stack.IsValid(document, out a_out, out b_out);
+            stack.IsValid(document, out errors, out layerIds);
 
-            foreach (var it in a_out)
+            foreach (var error in errors)
             {
-                Logger.Error(string.Format("Layer {0} error {1}", it.Key, Enum.GetName(typeof(CompoundStructureError), it.Value)));
+                Logger.Error(string.Format("Layer {0} error {1}", error.Key, Enum.GetName(typeof(CompoundStructureError), error.Value)));
             }
-            Logger.Error(JsonConvert.SerializeObject(a_out));
+            Logger.Error(JsonConvert.SerializeObject(errors));
 
 
             element.SetCompoundStructure(stack);
@@ -83,25 +83,25 @@ namespace PluginRevit
 
 
         public Autodesk.Revit.DB.WallType FillCSforWallType(Autodesk.Revit.DB.WallType element, List<object> materials, List<double> thicknesses,
-            List<MaterialFunctionAssignment> materialFunctions, EndCapCondition endCap, OpeningWrappingCondition wrappingAtEnds, int layersAboveWrap, int layersBelowWrap, int structuralLayerIndex)
+            List<MaterialFunctionAssignment> materialFunctions, EndCapCondition endCap, OpeningWrappingCondition wrappingAtInserts, int layersAboveWrap, int layersBelowWrap, int structuralLayerIndex)
         {
             Logger.Info("New wallType created named " + element.Name);
 
             CompoundStructure stack = element.GetCompoundStructure();
             List<CompoundStructureLayer> newLayers = new List<CompoundStructureLayer>();
-            int index_ = 0;
-            foreach (dynamic message in materials)
+            int i = 0;
+            foreach (dynamic material in materials)
             {
-                JObject jsonOut = new JObject();
-                jsonOut["action"] = "getexisting";
+                JObject options = new JObject();
+                options["action"] = "getexisting";
 
-                int id_ = materialManager.Insert(message, jsonOut);
+                int materialId = materialManager.Insert(material, options);
 
 
-                ElementId id = new ElementId(id_);
-                CompoundStructureLayer layer_ = new CompoundStructureLayer(Utils.ConvertMmToFeet(thicknesses[index_]), materialFunctions[index_], id);
-                index_ += 1;
-                newLayers.Add(layer_);
+                ElementId id = new ElementId(materialId);
+                CompoundStructureLayer layer = new CompoundStructureLayer(Utils.ConvertMmToFeet(thicknesses[i]), materialFunctions[i], id);
+                i += 1;
+                newLayers.Add(layer);
             }
 
             stack.SetLayers(newLayers);
@@ -113,22 +113,22 @@ namespace PluginRevit
             }
             stack.EndCap = endCap;
 
-            stack.OpeningWrapping = wrappingAtEnds;
+            stack.OpeningWrapping = wrappingAtInserts;
             Logger.Info("Layers Above Wrap " + layersAboveWrap);
             Logger.Info("Layers Below Wrap " + layersBelowWrap);
             stack.SetNumberOfShellLayers(ShellLayerType.Exterior, layersAboveWrap);
             stack.SetNumberOfShellLayers(ShellLayerType.Interior, layersBelowWrap);
             stack.SetParticipatesInWrapping(0, true);
 
-            IDictionary<int, CompoundStructureError> a_out = null;
-            IDictionary<int, int> b_out = null;
+            IDictionary<int, CompoundStructureError> errors = null;
+            IDictionary<int, int> layerIds = null;
 
 
-            stack.IsValid(document, out a_out, out b_out);
+            stack.IsValid(document, out errors, out layerIds);
 
-            foreach (var it in a_out)
+            foreach (var error in errors)
             {
-                Logger.Error(string.Format("Layer {0} error {1}", it.Key, Enum.GetName(typeof(CompoundStructureError), it.Value)));
+                Logger.Error(string.Format("Layer {0} error {1}", error.Key, Enum.GetName(typeof(CompoundStructureError), error.Value)));
             }
 
             element.SetCompoundStructure(stack);
@@ -146,13 +146,12 @@ namespace PluginRevit
             }
 
 
-            List<string> lines = new List<string>();
             Element copyEl = null;
 
 
 
-            var wallTypeCollector = new FilteredElementCollector(sampleDoc).OfClass(t);
-            foreach (HostObjAttributes c in wallTypeCollector)
+            var typeCollector = new FilteredElementCollector(sampleDoc).OfClass(t);
+            foreach (HostObjAttributes c in typeCollector)
             {
                 if (!c.CanBeCopied)
                 {
@@ -165,10 +164,8 @@ namespace PluginRevit
                     continue;
                 }
                 copyEl = c;
-                lines.Add(c.Name);
                 break;
             }
-            string message = string.Join("\n ", lines);
             if (copyEl == null)
             {
                 Logger.Error("No copyable wall with compound structure.");
@@ -180,13 +177,13 @@ namespace PluginRevit
 
 
             ElementId copyId = copyEl.Id;
-            object newObject = null;
-            List<ElementId> listCopy = new List<ElementId>();
-            listCopy.Add(copyId);
+            Element newElement = null;
+            List<ElementId> ids = new List<ElementId>();
+            ids.Add(copyId);
             ICollection<ElementId> copied = null;
             try
             {
-                copied = ElementTransformUtils.CopyElements(sampleDoc, listCopy, doc, null, null);
+                copied = ElementTransformUtils.CopyElements(sampleDoc, ids, doc, null, null);
             }
             catch (Exception e)
             {
@@ -201,20 +198,18 @@ namespace PluginRevit
             ElementId newId = copied.First();
             if (newId.IntegerValue > 0)
             {
-                newObject = doc.GetElement(newId);
-                if (newObject == null)
+                newElement = doc.GetElement(newId);
+                if (newElement == null)
                 {
                     Logger.Error("New element cannot be copied:" + newId.IntegerValue.ToString());
                     return null;
                 }
 
-                var newElem = newObject as Element;
-
-                newElem.Name = finalName;
+                newElement.Name = finalName;
 
 
 
-                return newElem;
+                return newElement;
             }
             else
             {
@@ -225,19 +220,17 @@ namespace PluginRevit
 
         public Autodesk.Revit.UI.Result DumpWallTypes(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            var wallTypeCollector = new FilteredElementCollector(document);
-            wallTypeCollector.OfClass(typeof(WallType));
-            var lclWTList = new List<string>();
-            foreach (object o in wallTypeCollector)
+            var typeCollector = new FilteredElementCollector(document);
+            typeCollector.OfClass(typeof(WallType));
+            var names = new List<string>();
+            foreach (WallType wType in typeCollector)
             {
-                var wType = (WallType)o;
                 var name = wType.Name;
-                lclWTList.Add(name);
+                names.Add(name);
                 Logger.Info(name);
             }
-            var lclWallTypes = lclWTList.ConvertAll((string r) => r.ToString());
-            lclWallTypes.Sort();
-            Logger.Info("WallTypes:\r\n" + string.Join("\r\n", lclWallTypes));
+            names.Sort();
+            Logger.Info("WallTypes:\r\n" + string.Join("\r\n", names));
 
             return Result.Succeeded;
         }
@@ -286,10 +279,10 @@ namespace PluginRevit
 
         private Material GetMaterial(string name)
         {
-            var lclFilt = new FilteredElementCollector(uiDocument.Document);
-            lclFilt.WherePasses(new ElementCategoryFilter(BuiltInCategory.OST_Materials));
+            var materials = new FilteredElementCollector(uiDocument.Document);
+            materials.WherePasses(new ElementCategoryFilter(BuiltInCategory.OST_Materials));
 
-            var filtered = lclFilt.Where((element) => element.Name == name);
+            var filtered = materials.Where((element) => element.Name == name);
 
             if (filtered.Count() == 0)
             {
@@ -305,17 +298,17 @@ namespace PluginRevit
                 doc = this.document;
             }
 
-            List<string> list_ = new List<string>();
+            List<string> names = new List<string>();
 
-            var wallTypeCollector = new FilteredElementCollector(doc).OfClass(t);
-            foreach (HostObjAttributes c in wallTypeCollector)
+            var typeCollector = new FilteredElementCollector(doc).OfClass(t);
+            foreach (HostObjAttributes c in typeCollector)
             {
-                list_.Add(c.Name);
+                names.Add(c.Name);
             }
 
             var finalName = name;
             int i = 2;
-            while (list_.FindIndex(x => x == finalName) != -1)
+            while (names.FindIndex(x => x == finalName) != -1)
             {
                 finalName = name + $" ({i})";
                 i++;
@@ -332,15 +325,15 @@ namespace PluginRevit
             {
                 doc = this.document;
             }
-            Element theEl = null;
-            int minCoppy = -1;
-            int coppy = -1;
-            String sCoppy = "";
+            Element found = null;
+            int minCopyNumber = -1;
+            int copyNumber = -1;
+            string copyNumberText = "";
             System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("^" + System.Text.RegularExpressions.Regex.Escape(name) + "( \\((\\d*)\\))?$");
             Logger.Info("getting by name and valritra id - " + name + " | " + id);
             Logger.Info(name);
-            var wallTypeCollector = new FilteredElementCollector(doc).OfClass(t);
-            foreach (HostObjAttributes c in wallTypeCollector)
+            var typeCollector = new FilteredElementCollector(doc).OfClass(t);
+            foreach (HostObjAttributes c in typeCollector)
             {
                 try
                 {
@@ -351,24 +344,24 @@ namespace PluginRevit
                     {
                         Logger.Info("EXISTING FOUND: " + c.Name + " | " + match.Groups[2]);
 
-                        sCoppy = match.Groups[2].Value.ToString();
-                        if (sCoppy == "")
+                        copyNumberText = match.Groups[2].Value;
+                        if (copyNumberText == "")
                         {
-                            coppy = 0;
+                            copyNumber = 0;
 
                             if (c.Name == name)
                             {
                                 return c;
                             }
                         }
-                        coppy = int.Parse(sCoppy);
+                        copyNumber = int.Parse(copyNumberText);
 
 
 
-                        if (coppy < minCoppy || minCoppy == -1)
+                        if (copyNumber < minCopyNumber || minCopyNumber == -1)
                         {
-                            minCoppy = coppy;
-                            theEl = c;
+                            minCopyNumber = copyNumber;
+                            found = c;
                         }
 
 
@@ -384,7 +377,7 @@ namespace PluginRevit
 
             }
 
-            return theEl;
+            return found;
 
 
         }
