@@ -133,20 +133,19 @@ namespace PluginRevit
                         {
                             var assemblyFolder = System.Reflection.Assembly.GetExecutingAssembly().Location;                            
                             assemblyFolder = assemblyFolder.Substring(0, assemblyFolder.LastIndexOf('.'));                            
-                            Document revDoc = commandData.Application.Application.OpenDocumentFile(assemblyFolder + "\\sample" + Main.version + ".rvt");
+                            Document sampleDoc = commandData.Application.Application.OpenDocumentFile(assemblyFolder + "\\sample" + Main.version + ".rvt");
 
-                            string fsmName = char.ToUpper(msg.command[0]) + msg.command.Substring(1);
+                            string methodName = char.ToUpper(msg.command[0]) + msg.command.Substring(1);
                                                         
                             Controller controller = null;
            
-                            var ss = msg.subtype;
-                            switch (ss)
+                            switch (msg.subtype)
                             {
                                 case "skladby":
-                                    controller = new Compositions(this, commandData, evHandler, revDoc);
+                                    controller = new Compositions(this, commandData, evHandler, sampleDoc);
                                     break;
                                 case "materialy":
-                                    controller = new Materials(this, commandData, evHandler, revDoc);
+                                    controller = new Materials(this, commandData, evHandler, sampleDoc);
                                     break;
                                 case "okna":
                                 default:                                    
@@ -163,7 +162,7 @@ namespace PluginRevit
 
                                 try
                                 {
-                                    var func = controller.GetType().GetMethod(fsmName);
+                                    var func = controller.GetType().GetMethod(methodName);
 
                                     if (func != null)
                                     {

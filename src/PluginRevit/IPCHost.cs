@@ -44,12 +44,12 @@ namespace PluginRevit
             try
             {
                 validConnection = true;
-                var parameterizedThread = new System.Threading.Thread(CheckIfBrowserIsRunning);
-                parameterizedThread.Start();
+                var checkThread = new System.Threading.Thread(CheckIfBrowserIsRunning);
+                checkThread.Start();
 
                 namedPipe.WaitForConnection();
-                parameterizedThread.Abort();
-                parameterizedThread.Join();
+                checkThread.Abort();
+                checkThread.Join();
 
                 Console.WriteLine(string.Format("Guest {0} is connected.", pipeId));
             }
@@ -178,8 +178,7 @@ namespace PluginRevit
                     int bytesRead = namedPipe.Read(buffer, 0, BUFFER_SIZE);
                     if (bytesRead < BUFFER_SIZE)
                     {
-                        var content = Enumerable.Take(buffer, bytesRead);
-                        buffer = content.ToArray();
+                        buffer = buffer.Take(bytesRead).ToArray();
                     }
 
                     var chars = new char[decoder.GetCharCount(buffer, 0, buffer.Length)];
@@ -189,9 +188,7 @@ namespace PluginRevit
                     // Message is greater than BUFFER_SIZE
                     if (bytesRead >= BUFFER_SIZE && (namedPipe.ReadMode == PipeTransmissionMode.Byte || !namedPipe.IsMessageComplete))
                     {
-                        if (this.childProcess != null && (this.childProcess == null || (
-                            !this.childProcess.HasExited
-                        )))
+                        if (this.childProcess != null && !this.childProcess.HasExited)
                         {
                             continue;
                         } else
